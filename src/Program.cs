@@ -13,15 +13,15 @@ namespace planet_laika_font_in
             string binPath = args[1];
 
             //System metrics
-            const int TotalCorrectors = 1024;
-            const int TileXPixels = 12;     //Single corrector width in pixels
-            const int TileYPixels = 16;     //Single corrector height in pixels
+            const int TotalCharacters = 1024;
+            const int TileXPixels = 12;     //Single character width in pixels
+            const int TileYPixels = 16;     //Single character height in pixels
             const int CellXPixels = 12;     //Single cell width in pixel
             const int CellYPixels = 16;     //Single cell height in pixel
 
             //Calculate other sizes
             int bitmapXPixels = CellXPixels * 16;
-            int bitmapYPixels = ((TotalCorrectors / 16) + (TotalCorrectors % 16 > 0 ? 1 : 0)) * CellYPixels;
+            int bitmapYPixels = ((TotalCharacters / 16) + (TotalCharacters % 16 > 0 ? 1 : 0)) * CellYPixels;
 
             //Open source bitmap to buffer 
             Bitmap source = new Bitmap(picPath);
@@ -34,9 +34,9 @@ namespace planet_laika_font_in
             int CellCoordY = 0;
             // Cells are read left to right, 16 per row, so the sheet must be at least 192x1024
             // pixels, or GetPixel throws.
-            for (int CorrectorCounter = 1; CorrectorCounter <= TotalCorrectors; CorrectorCounter++)
+            for (int CharacterCounter = 1; CharacterCounter <= TotalCharacters; CharacterCounter++)
             {
-                //Build corrector
+                //Build character
                 for (int Line = CellCoordY; Line < (CellCoordY + TileYPixels); Line++)
                 {
                     for (int Col = CellCoordX; Col < (CellCoordX + TileXPixels); Col++)
@@ -83,7 +83,7 @@ namespace planet_laika_font_in
                 //Update cell coords
                 CellCoordX += CellXPixels;
                 // After every 16th cell, scanning moves down to the next row of cells.
-                if ((CorrectorCounter % 16) == 0)
+                if ((CharacterCounter % 16) == 0)
                 {
                     CellCoordY += CellYPixels;
                     CellCoordX = 0;
@@ -93,7 +93,7 @@ namespace planet_laika_font_in
             //Build final bin file
             tempStream.Seek(0x00, SeekOrigin.Begin);
             MemoryStream targetStream = new MemoryStream();
-            for (int Line = 0; Line < TotalCorrectors; Line++)
+            for (int Line = 0; Line < TotalCharacters; Line++)
             {
                 // 48 reads of two bytes each consume the 96 intermediate bytes of one 12x16 tile,
                 // so the output is 48 bytes per tile and 49152 bytes in total.
