@@ -93,11 +93,11 @@ namespace planet_laika_font_in
             //Build final bin file
             tempStream.Seek(0x00, SeekOrigin.Begin);
             MemoryStream targetStream = new MemoryStream();
-            for (int Line = 0; Line < TotalCharacters; Line++)
+            for (int Character = 0; Character < TotalCharacters; Character++)
             {
                 // 48 reads of two bytes each consume the 96 intermediate bytes of one 12x16 tile,
                 // so the output is 48 bytes per tile and 49152 bytes in total.
-                for (int Col = 0; Col < 48; Col++)
+                for (int OutByteIndex = 0; OutByteIndex < 48; OutByteIndex++)
                 {
                     // Two intermediate bytes hold four pixels: bits 0-1, 4-5, 8-9 and 12-13, with
                     // the leftmost pixel in the lowest bits.
